@@ -1,0 +1,8 @@
+/// <summary>
+/// Records which Fody and Costura builds processed this assembly.
+/// </summary>
+class BrisaRio_ProcessedByFody
+{
+    internal const string FodyVersion = "6.5.5.0";
+    internal const string Costura = "5.7.0";
+}
