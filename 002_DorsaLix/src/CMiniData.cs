@@ -1,0 +1,6 @@
+namespace DorsaLix
+{
+    public class CMiniData
+    {
+    }
+}
