@@ -14,11 +14,9 @@ namespace DorsaLix
         public object GenerateId(object container, object document)
         {
             IMongoCollection<T> col = (IMongoCollection<T>)container;
-            IQueryable<T> qObj = col.AsQueryable();
 
-            var obj = (from t in qObj
-                       select t).OrderByDescending(t => t.GetType().GetProperty("_id"))
-                       .Take(1).FirstOrDefault();
+            var obj = col.Find(FilterDefinition<T>.Empty).Sort(Builders<T>.Sort.Descending("_id"))
+                       .Limit(1).FirstOrDefault();
 
             if (obj == null)
             {

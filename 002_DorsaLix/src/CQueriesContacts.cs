@@ -203,7 +203,7 @@ namespace DorsaLix
             BsonArray result = new BsonArray();
             foreach (var item in list)
             {
-                result.Add(item.ToBson());
+                result.Add(item.ToBson(item.GetType()));
             }
             
             return result;
@@ -487,8 +487,8 @@ namespace DorsaLix
                 // This only applies to contacts of type GroupCollab. Duo groups are handled by
                 // DeleteUsersFromDuoGroups.
                 var update = Builders<CContact>.Update
-                    .PullFilter("GroupCollab.Userguids", Builders<CGroupCollab>.Filter.In("Userguids", userguids))
-                    .PullFilter("GroupCollab.Ownerguids", Builders<CGroupCollab>.Filter.In("Ownerguids", userguids));
+                    .PullAll("GroupCollab.Userguids", userguids)
+                    .PullAll("GroupCollab.Ownerguids", userguids);
 
 
                 var updateRes= collection.UpdateMany(Builders<CContact>.Filter.Eq("Type", (int)SELDAREX_Constants.ETypeContact.GroupCollab), update);
@@ -520,7 +520,7 @@ namespace DorsaLix
                 var collection = _databaseMongo.getCollection<CContact>();
                
                 var filter = Builders<CContact>.Filter.Eq("Type", (int)SELDAREX_Constants.ETypeContact.GroupDuo);
-                var update = Builders<CContact>.Update.PullFilter("GroupCollab.Ownerguids", Builders<CGroupCollab>.Filter.In("Ownerguids", userguids));
+                var update = Builders<CContact>.Update.PullAll("GroupCollab.Ownerguids", userguids);
                 var updateRes = collection.UpdateMany(filter, update);
                 if (!updateRes.IsAcknowledged)
                     throw new Exception("UpdateFailed");

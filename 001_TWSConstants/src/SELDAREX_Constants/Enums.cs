@@ -6,11 +6,11 @@ namespace SELDAREX_Constants
     }
 
     /// <summary>
-    /// Compared as int with CContact.Type.
+    /// Compared as int with CContact.Type, which is 0 for a plain contact.
     /// </summary>
     public enum ETypeContact
     {
-        GroupDuo,
-        GroupCollab
+        GroupDuo = 1,
+        GroupCollab = 2
     }
 }
