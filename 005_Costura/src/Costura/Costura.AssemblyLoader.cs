@@ -202,6 +202,7 @@ namespace Costura
 
         static int isAttached;
 
+        [System.Runtime.CompilerServices.ModuleInitializer]
         public static void Attach()
         {
             // Exchange makes the handler attach once, even under repeated or concurrent calls.
