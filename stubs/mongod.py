@@ -35,7 +35,7 @@ def decode_all(data):
         size = struct.unpack_from("<i", data, pos)[0]
         docs.append(bson.decode(data[pos:pos + size], codec_options=OPTIONS))
         pos += size
-    return docs, pos
+    return docs
 
 
 def literal_nulls(stage):
@@ -56,7 +56,7 @@ def cursor_reply(ns, docs, batch_size, key):
     return {"cursor": {"id": bson.int64.Int64(cursor_id), "ns": ns, key: batch}, "ok": 1.0}
 
 
-def update_one(col, spec):
+def update(col, spec):
     q, u = spec.get("q", {}), spec["u"]
     upsert, multi = spec.get("upsert", False), spec.get("multi", False)
     if not any(k.startswith("$") for k in u):
@@ -80,8 +80,7 @@ def run(cmd):
         return {"version": "6.0.0", "versionArray": [6, 0, 0, 0], "ok": 1.0}
     if name == "getMore":
         ns, docs = cursors.pop(cmd["getMore"], ("", []))
-        reply = cursor_reply(ns, docs, cmd.get("batchSize"), "nextBatch")
-        return reply
+        return cursor_reply(ns, docs, cmd.get("batchSize"), "nextBatch")
     if name == "killCursors":
         for cursor_id in cmd.get("cursors", []):
             cursors.pop(cursor_id, None)
@@ -116,7 +115,7 @@ def run(cmd):
     if name == "update":
         n, modified, upserted = 0, 0, []
         for i, spec in enumerate(cmd["updates"]):
-            res = update_one(col, spec)
+            res = update(col, spec)
             if res.upserted_id is not None:
                 upserted.append({"index": i, "_id": res.upserted_id})
                 n += 1
@@ -169,7 +168,7 @@ class Handler(socketserver.BaseRequestHandler):
                 if op_code == OP_QUERY:
                     pos = body.index(b"\0", 4) + 1
                     db = body[4:pos - 1].decode().split(".")[0]
-                    cmd = decode_all(body[pos + 8:])[0][0]
+                    cmd = decode_all(body[pos + 8:])[0]
                     cmd = cmd.get("$query", cmd)
                     cmd["$db"] = db
                     reply = bson.encode(answer(cmd), codec_options=OPTIONS)
@@ -184,7 +183,7 @@ class Handler(socketserver.BaseRequestHandler):
                             cmd = bson.decode(body[pos + 1:pos + 1 + size], codec_options=OPTIONS)
                         else:
                             ident_end = body.index(b"\0", pos + 5)
-                            sequences[body[pos + 5:ident_end].decode()] = decode_all(body[ident_end + 1:pos + 1 + size])[0]
+                            sequences[body[pos + 5:ident_end].decode()] = decode_all(body[ident_end + 1:pos + 1 + size])
                         pos += 1 + size
                     cmd.update(sequences)
                     reply = bson.encode(answer(cmd), codec_options=OPTIONS)

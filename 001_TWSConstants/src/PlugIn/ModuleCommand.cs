@@ -10,9 +10,5 @@ namespace PlugIn
 
         [DataMember(Order = 2)]
         public string Command;
-
-        public ModuleCommand()
-        {
-        }
     }
 }
