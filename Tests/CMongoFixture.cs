@@ -35,7 +35,7 @@ namespace Tests
             Database = new CDatabaseMongo(Servername);
         }
 
-        public static string RepoRoot
+        private static string RepoRoot
         {
             get
             {

@@ -43,7 +43,7 @@ namespace DorsaLix
             {
                 var collection = getCollection<T>();
                 var idProvider = (IBsonIdProvider)BsonSerializer.LookupSerializer<T>();
-                idProvider.GetDocumentId(document, out object id, out Type idType, out IIdGenerator idGenerator);
+                idProvider.GetDocumentId(document, out object id, out _, out IIdGenerator idGenerator);
 
                 if (idGenerator != null && idGenerator.IsEmpty(id))
                     collection.InsertOne(document);
