@@ -9,6 +9,13 @@ namespace Tests
 {
     public class DorsaLixTests
     {
+        public class CLabelled
+        {
+            public string Label { get { return "L"; } }
+            public string this[int index] { get { return Name; } set { Name = value; } }
+            public string Name { get; set; }
+        }
+
         [Fact]
         public void KeepPropertiesClearsTheOthersAlsoInChildren()
         {
@@ -41,6 +48,10 @@ namespace Tests
             CObjectsShrinker.KeepProperties(ref session, new[] { "AdminUser" });
             Assert.Null(((CAdminSession)session).Token);
             Assert.Equal("e", ((CAdminSession)session).AdminUser.Email);
+
+            object labelled = new CLabelled { Name = "n" };
+            CObjectsShrinker.KeepProperties(ref labelled, new[] { "Other" });
+            Assert.Null(((CLabelled)labelled).Name);
         }
 
         [Fact]

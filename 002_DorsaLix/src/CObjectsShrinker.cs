@@ -5,7 +5,7 @@ using System.Reflection;
 namespace DorsaLix
 {
     /// <summary>
-    /// Clears in place every property not named, matching names case-insensitively. A dotted name
+    /// Clears in place every settable property not named, matching names case-insensitively. A dotted name
     /// keeps the parent and recurses: ["Token", "AdminUser.Username"] on a CAdminSession keeps
     /// Token and AdminUser, and clears everything in AdminUser except Username.
     /// </summary>
@@ -39,7 +39,8 @@ namespace DorsaLix
                         string propertyName = property.Name.ToLower();
                         if (!propertiesNames.Any(p => p == propertyName || p.StartsWith(propertyName + ".")))
                         {
-                            property.SetValue(data, CObjectsShrinker.getDefault(property.PropertyType), null);
+                            if (property.CanWrite && property.GetIndexParameters().Length == 0)
+                                property.SetValue(data, CObjectsShrinker.getDefault(property.PropertyType), null);
                         }
                         // Check if Property is Array or a Class => SubProperties
                         else if (property.PropertyType.IsArray || property.PropertyType.IsClass)

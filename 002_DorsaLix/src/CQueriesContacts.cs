@@ -396,8 +396,8 @@ namespace DorsaLix
                 var collection = _databaseMongo.getCollection<CContact>();
                 var filterGroup = Builders<CContact>.Filter.Eq("_id", groupCollabGuid);
                 var group = collection.Find(filterGroup).FirstOrDefault();
-                // A contact counts as a collaboration group only when GroupCollab is set.
-                if (group.GroupCollab == null)
+                // A contact counts as a collaboration group only when it exists and GroupCollab is set.
+                if (group?.GroupCollab == null)
                     throw new Exception($"{groupCollabGuid} No a collaboration group");
                 result.Result = group;
             }
@@ -545,7 +545,10 @@ namespace DorsaLix
             CLogger.Debug("count users={0}", userguids != null ? userguids.Length : 0);
 
             result=DeleteUsersFromGroups(userguids);
-            result=DeleteUsersFromDuoGroups(userguids);
+            CResult resultDuo=DeleteUsersFromDuoGroups(userguids);
+            // The first error is the one returned.
+            if (result.Ok)
+                result=resultDuo;
             
             return result;
         }
