@@ -14,7 +14,7 @@ namespace Tests
     public class CNamedPipeTests
     {
         [Fact]
-        public void TheServerReceivesTheLineSentToItsName()
+        public void TheServerReceivesTheLineSentToItsNameAndIsDisposedBeforeOrAfterAClient()
         {
             string name = "tws_" + Guid.NewGuid().ToString("N");
             string received = null;
@@ -26,6 +26,9 @@ namespace Tests
 
             Assert.True(done.WaitOne(10000));
             Assert.Equal("appel 100", received);
+            pipe.Dispose();
+
+            new CNamedPipe("tws_" + Guid.NewGuid().ToString("N")).Dispose();
         }
     }
 

@@ -34,7 +34,8 @@ namespace TWS_Constants
 
         public void Dispose()
         {
-            _server.Disconnect();
+            // Before any client, or once the reader has closed the pipe, there is nothing to disconnect.
+            try { _server.Disconnect(); } catch (InvalidOperationException) { }
             _server.Dispose();
         }
 
