@@ -238,10 +238,6 @@ namespace DaldaTor
             {
                 if (CLogger.RightErrorLog)
                 {
-                    // Exception text is joined in before formatting, so when args are given its
-                    // braces are read as placeholders too.
-                    if (exception != null)
-                        message = String.IsNullOrEmpty(message) ? GetExceptionMessage(exception) : message + Environment.NewLine + GetExceptionMessage(exception);
                     var method = getCurrentMethod();
                     Logger _logger = null;
                     // A null or empty name falls back to the logger named after the program.
@@ -250,12 +246,15 @@ namespace DaldaTor
                     else
                         _logger = getCurrentLogger(loggerName);
                     string _message = (args != null && args.Length > 0) ? String.Format(message, args) : message;
+                    // Exception text is joined in after formatting, so its braces are kept as they are.
+                    if (exception != null)
+                        _message = String.IsNullOrEmpty(_message) ? GetExceptionMessage(exception) : _message + Environment.NewLine + GetExceptionMessage(exception);
                     _logger.Error(method + " : " + _message);
 
                     // Event log entries are filtered again by the EventLevel setting in
                     // ClTraceEvt.
                     if (isEventLog)
-                        ClTraceEvt.WriteEvt(method + " : " + _message + Environment.NewLine + exception.Source + Environment.NewLine + exception.StackTrace, EventLogEntryType.Error);
+                        ClTraceEvt.WriteEvt(method + " : " + _message + Environment.NewLine + exception?.Source + Environment.NewLine + exception?.StackTrace, EventLogEntryType.Error);
                 }
             }
             catch { }
