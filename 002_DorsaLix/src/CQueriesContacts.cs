@@ -127,7 +127,7 @@ namespace DorsaLix
                             // Presences condition in filterId. Only that one element is changed
                             // per contact.
                             var update = Builders<CContact>.Update.Set("Presences.$.StatusBusy", "OFFLINE").Set("Presences.$.Status", "EVENTSVCUPDATE").Set("Presences.$.LastStatusBusy", status).Set("Presences.$.LastSummary", summary).Set("Presences.$.Start", BsonDateTime.Create(DateTime.Now));
-                            var filterId = Builders<CContact>.Filter.And(Builders<CContact>.Filter.Eq("_id", doc.Guid),Builders<CContact>.Filter.Eq("Presences.Type", 2));
+                            var filterId = Builders<CContact>.Filter.And(Builders<CContact>.Filter.Eq("_id", doc.Guid),Builders<CContact>.Filter.Eq("Presences.Type", SELDAREX_Constants.EPresenceType.User));
 
                             listWrites.Add(new UpdateOneModel<CContact>(filterId, update));
 
@@ -287,7 +287,7 @@ namespace DorsaLix
                     var update = Builders<CContact>.Update.Push(u => u.Customs,custom);
                     var updateRes = collection.UpdateOne(filterUser, update);
                     if (!updateRes.IsAcknowledged)
-                        throw new Exception("UpdateFailed"); ;
+                        throw new Exception("UpdateFailed");
 
                 }
                 else
@@ -376,7 +376,7 @@ namespace DorsaLix
                 }
                 
                 if (!updateRes.IsAcknowledged)
-                    throw new Exception("UpdateFailed");;
+                    throw new Exception("UpdateFailed");
             }
             catch (Exception e)
             {
@@ -461,7 +461,7 @@ namespace DorsaLix
                                                         Builders<CContact>.Filter.Eq("Type", (int)SELDAREX_Constants.ETypeContact.GroupDuo),
                                                         Builders<CContact>.Filter.Eq("Type", (int)SELDAREX_Constants.ETypeContact.GroupCollab)));
                 else
-                    filter = Builders<CContact>.Filter.And(filter, Builders<CContact>.Filter.Eq("Type", (int)type));
+                    filter = Builders<CContact>.Filter.And(filter, Builders<CContact>.Filter.Eq("Type", type));
 
                 result.Result = collection.Find(filter).ToList().ToArray();
             }
