@@ -25,8 +25,7 @@ namespace DorsaLix
 
             // Reads the ID property, not _id; an ID of any type other than int yields -1 instead
             // of a number.
-            Type t2 = obj.GetType();
-            System.Reflection.PropertyInfo prop = t2.GetProperty("ID");
+            System.Reflection.PropertyInfo prop = obj.GetType().GetProperty("ID");
 
             // IF ID (PK) type is Int
             if (prop.PropertyType == typeof(int))

@@ -33,16 +33,16 @@ namespace TWS_Constants
         /// </summary>
         public static string GetString(byte[] buf)
         {
-            string mGuidObject = string.Empty;
+            string mString = string.Empty;
             try
             {
-                mGuidObject = Encoding.GetEncoding(MsgEncoding).GetString(buf, 0, buf.Length);
+                mString = Encoding.GetEncoding(MsgEncoding).GetString(buf, 0, buf.Length);
             }
             catch
             {
             }
 
-            return mGuidObject;
+            return mString;
         }
 
         #region buftype WaitEvent
@@ -150,15 +150,15 @@ namespace TWS_Constants
 
         public static string GetEventType(string s)
         {
-            string mGuid = string.Empty;
+            string mEventType = string.Empty;
             int i0 = s.ToUpper().IndexOf(STREVENTTYPEB);
             int i1 = s.ToUpper().IndexOf(STREVENTTYPEE);
             if (i0 >= 0 && !(i1 < 0))
             {
-                mGuid = s.Substring(i0 + STREVENTTYPEB.Length, i1 - (i0 + STREVENTTYPEB.Length));
+                mEventType = s.Substring(i0 + STREVENTTYPEB.Length, i1 - (i0 + STREVENTTYPEB.Length));
             }
 
-            return mGuid;         
+            return mEventType;         
         }
 
         public static string GetUserGuid(byte[] buf)

@@ -266,8 +266,6 @@ namespace QuariTro
 
         private static void programLog(string log)
         {
-            var today = DateTime.Now;
-
             Console.WriteLine(log);
         }
 
